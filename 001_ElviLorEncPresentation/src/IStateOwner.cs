@@ -24,8 +24,15 @@ public interface IStateOwner
 
     /// <summary>
     /// Raised by states under their own names on the UI thread.
+    /// 속성 변경 예고 이벤트를 통보합니다.
     /// </summary>
+    /// <param name="propertyName">변경될 속성의 이름입니다.</param>
     void RaiseStatePropertyChanging(string propertyName);
+
+    /// <summary>
+    /// 속성 변경 완료 이벤트를 통보합니다.
+    /// </summary>
+    /// <param name="propertyName">변경된 속성의 이름입니다.</param>
     void RaiseStatePropertyChanged(string propertyName);
 
     /// <summary>
@@ -54,6 +61,7 @@ public interface IStateOwner
     /// <param name="propertyName">
     /// 상태의 이름.
     /// </param>
+    /// <remarks>표준 뷰모델은 검증을 수행하지 않습니다.</remarks>
     void ValidateStateProperty(object? value, string propertyName);
 
     /// <summary>
@@ -65,5 +73,6 @@ public interface IStateOwner
     /// <param name="handler">
     /// 메시지 수신 처리 동작.
     /// </param>
+    /// <returns>메세지 구독을 해지할 수 있는 IDisposable 객체입니다.</returns>
     IDisposable RegisterStateMessage<TMessage>(Action<TMessage> handler) where TMessage : class;
 }

@@ -83,5 +83,5 @@ public static class State
     /// 소멸 토큰.
     /// </param>
     public static State<T> From<T>(IObservable<T> source, T initialValue = default!, CancellationToken token = default)
-        => source.ToState(initialValue, cancellationToken: token);
+        => source.ToState(initialValue, token: token);
 }

@@ -1,4 +1,3 @@
-using ElviLor.Enc.Common.Extensions;
 using System;
 using System.Globalization;
 using System.Windows;
