@@ -70,6 +70,9 @@ public class AggregateConverter : MultiConverterBase<AggregateConverter>
         number = 0;
         if (value is null || value == DependencyProperty.UnsetValue)
             return false;
+        // Convert.ToDouble would accept group separators and read "1,5" as 15.
+        if (value is string text)
+            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
         try
         {
             number = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);

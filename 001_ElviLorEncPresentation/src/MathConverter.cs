@@ -20,18 +20,9 @@ public class MathConverter : MarkupConverterExtension<MathConverter>
         if (parameter is not string expression || string.IsNullOrWhiteSpace(expression))
             return Binding.DoNothing;
 
-        double number;
-        try
-        {
-            // A null value throws ArgumentNullException only from some conversion paths, so that
-            // exception is caught along with the others.
-            number = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
-        }
-        catch (Exception ex) when (ex is InvalidCastException or FormatException or OverflowException or
-                                       ArgumentNullException)
-        {
+        // Null, UnsetValue and values that are not numbers leave the target unchanged.
+        if (!AggregateConverter.TryToDouble(value, out var number))
             return Binding.DoNothing;
-        }
 
         try
         {

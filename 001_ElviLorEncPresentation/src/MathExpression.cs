@@ -21,10 +21,13 @@ internal static class MathExpression
     {
         // 같은 식 문자열은 한 번만 토큰화한다.
         var tokens = TokenCache.GetOrAdd(expression, Tokenize);
-        // Starts from the first token. Tokens after a complete expression are ignored: "1 2" gives
-        // 1.
+        // Tokens left after a complete expression make it unreadable: "1 2" and "x*2)" throw.
         var position = 0;
-        return ParseExpression(tokens, ref position, valueProvider);
+        var result = ParseExpression(tokens, ref position, valueProvider);
+        if (position < tokens.Count)
+            throw new FormatException("[MathExpression] 식 뒤에 해석할 수 없는 토큰이 있습니다: " + tokens[position]);
+
+        return result;
     }
 
     /// <summary>

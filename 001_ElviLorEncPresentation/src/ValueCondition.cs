@@ -55,14 +55,17 @@ public sealed class ValueCondition
             value = null;
 
         // With no rule set, the value itself is the test: false, null, 0 and empty strings count
-        // as false, and everything else counts as true.
+        // as false, and everything else counts as true. BindingValue.IsTruthy keeps 0 true for
+        // BooleanLogicConverter, so a number is tested here.
         if (!HasAnyRule)
-            return BindingValue.IsTruthy(value);
+            return value is not (string or Enum) && TryToDouble(value, out var number)
+                ? number != 0
+                : BindingValue.IsTruthy(value);
 
         // Rules are combined with AND, and the first failing rule stops the check; the order does
         // not change the result.
-        if (Equal != null && !BindingValue.ValueEquals(value, Equal)) return false;
-        if (NotEqual != null && BindingValue.ValueEquals(value, NotEqual)) return false;
+        if (Equal != null && !MatchesAny(value, Equal)) return false;
+        if (NotEqual != null && MatchesAny(value, NotEqual)) return false;
         if (In != null && !MatchesAny(value, In)) return false;
         // A null value compares below any bound, so Min fails on null and Max passes on null.
         if (Min != null && Compare(value, Min) < 0) return false;

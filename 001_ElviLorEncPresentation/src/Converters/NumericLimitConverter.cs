@@ -11,10 +11,11 @@ namespace ElviLor.Enc.Presentation.Converters {
     /// </summary>
     public class NumericLimitConverter : MarkupConverterExtension<NumericLimitConverter> {
         /// <summary>
-        /// Both limits default to 0, so unless they are set every value clamps to 0.
+        /// A limit that is not set does not limit: Minimum defaults to decimal.MinValue and Maximum
+        /// to decimal.MaxValue.
         /// </summary>
-        public decimal Minimum { get; set; } = default;
-        public decimal Maximum { get; set; } = default;
+        public decimal Minimum { get; set; } = decimal.MinValue;
+        public decimal Maximum { get; set; } = decimal.MaxValue;
 
         public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) {
             // These binding sentinels pass through unchanged, while DBNull becomes null.
