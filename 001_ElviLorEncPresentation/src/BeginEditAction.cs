@@ -20,9 +20,10 @@ public class BeginEditAction : TargetedTriggerAction<FrameworkElement>
         if (parameter != null)
         {
             grid.SelectedItem = parameter;
-            // The first column is used; a grid with no columns gets a cell with no column.
-            grid.CurrentCell = new DataGridCellInfo(
-                parameter, grid.Columns.Count > 0 ? grid.Columns[0] : null);
+            // The first column is used; a grid with no columns keeps its current cell, since
+            // DataGridCellInfo throws on a null column.
+            if (grid.Columns.Count > 0)
+                grid.CurrentCell = new DataGridCellInfo(parameter, grid.Columns[0]);
             grid.ScrollIntoView(parameter);
         }
 

@@ -11,13 +11,17 @@ namespace ElviLor.Enc.Presentation;
 public class FocusAction : TargetedTriggerAction<FrameworkElement>
 {
     /// <summary>
-    /// Keyboard.Focus with a null Target is still called.
+    /// Without a Target nothing happens: Keyboard.Focus(null) would move focus away from the
+    /// focused control.
     /// </summary>
     protected override void Invoke(object parameter)
     {
+        if (Target == null)
+            return;
+
         // Both calls: Focus() sets logical and keyboard focus where it can,
         // Keyboard.Focus() then sets keyboard focus explicitly.
-        Target?.Focus();
+        Target.Focus();
         Keyboard.Focus(Target);
     }
 }

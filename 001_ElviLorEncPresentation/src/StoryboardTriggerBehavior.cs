@@ -117,14 +117,15 @@ public class StoryboardTriggerBehavior : Behavior<FrameworkElement>
     private static void OnStoryboardChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         StoryboardTriggerBehavior behavior = (StoryboardTriggerBehavior)d;
+        // The previous storyboard no longer runs CompletedCommand.
+        if (behavior._controllable != null)
+            behavior._controllable.Completed -= behavior.OnStoryboardCompleted;
         // A frozen storyboard cannot be begun as controllable or subscribed to, so a private clone
         // is used.
         behavior._controllable = e.NewValue is Storyboard sb
             ? (sb.IsFrozen ? sb.Clone() : sb)
             : null;
 
-        // Nothing unsubscribes the previous storyboard's Completed here, so an old storyboard that
-        // completes still runs CompletedCommand.
         if (behavior._controllable != null)
             behavior._controllable.Completed += behavior.OnStoryboardCompleted;
     }
@@ -198,6 +199,12 @@ public class StoryboardTriggerBehavior : Behavior<FrameworkElement>
     protected override void OnAttached()
     {
         base.OnAttached();
+        // OnDetaching unsubscribed; removing first keeps a single subscription.
+        if (_controllable != null)
+        {
+            _controllable.Completed -= OnStoryboardCompleted;
+            _controllable.Completed += OnStoryboardCompleted;
+        }
 
         // Establish the initial state, once a result has been seen.
         if (_hasResult)
@@ -206,7 +213,10 @@ public class StoryboardTriggerBehavior : Behavior<FrameworkElement>
 
     protected override void OnDetaching()
     {
-        // Stop our clock, so it does not keep animating a detached element.
+        // Stop our clock, so it does not keep animating a detached element, and let a completion
+        // after detaching run nothing.
+        if (_controllable != null)
+            _controllable.Completed -= OnStoryboardCompleted;
         if (_controllable != null && AssociatedObject != null)
             _controllable.Stop(AssociatedObject);
 
