@@ -10,7 +10,7 @@ namespace ElviLor.Enc.Presentation;
 /// <summary>
 /// <see cref="IModule"/> 조회·생명주기 관리 및 앱 기동 시 매핑 수집의 단일 지점.
 /// </summary>
-internal sealed class ModuleManager(
+public sealed class ModuleManager(
     IServiceProvider provider,
     MappingManager mappingManager,
     List<ModuleDescriptor> descriptors,
@@ -91,17 +91,14 @@ internal sealed class ModuleManager(
                 dispatcherService.Invoke(() =>
                     Application.Current?.Resources.MergedDictionaries.Add(built));
 
-            // ConfigureAwait(false) means the rest, including state events and AutoNavigate, may
-            // run off the UI thread.
+            // ConfigureAwait(false) means the rest, including the state events, may run off the UI
+            // thread.
             await descriptor.Module.InitializeModule(provider).ConfigureAwait(false);
             lock (_sync)
             {
                 descriptor.State = ModuleState.Initialized;
             }
             RaiseStateChanged(descriptor);
-            // Navigation happens only after the state is Initialized and the event has fired.
-            AutoNavigate(descriptor.Name);
-            return true;
         }
         catch (Exception ex)
         {
@@ -115,6 +112,11 @@ internal sealed class ModuleManager(
             RaiseStateChanged(descriptor);
             return false;
         }
+
+        // Navigation happens only after the state is Initialized and the event has fired, on the
+        // UI thread where the navigator runs; a navigation failure does not make the module Failed.
+        dispatcherService.Invoke(() => AutoNavigate(descriptor.Name));
+        return true;
     }
 
     private void AutoNavigate(string moduleName)
