@@ -148,9 +148,10 @@ public sealed class AsyncState<T> : State<T>
         lock (_runGate)
         {
             _cts?.Cancel();
-            // Completing with the current version marks the newest run finished and ends
+            // The running version is retired, so a factory that ignores the token publishes
+            // nothing; completing with the new version marks the run finished and ends
             // Completion, without changing Value.
-            version = _version;
+            version = ++_version;
         }
         Complete(version, null);
     }

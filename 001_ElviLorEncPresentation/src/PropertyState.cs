@@ -12,7 +12,6 @@ internal sealed class PropertyState<T> : State<T>
     private readonly Func<T> _getter;
     private readonly Action<T> _setter;
     private readonly IDisposable _subscription;
-    private readonly IEqualityComparer<T> _comparer;
     private readonly object _gate = new();
     private T _last;
 
@@ -26,7 +25,6 @@ internal sealed class PropertyState<T> : State<T>
     {
         _getter = getter;
         _setter = setter;
-        _comparer = comparer ?? EqualityComparer<T>.Default;
         // The getter is called again here so _last starts equal to the current property value.
         _last = getter();
         _subscription = changes.Subscribe(OnSourceChanged);
@@ -46,7 +44,7 @@ internal sealed class PropertyState<T> : State<T>
             var newValue = reducer(oldValue);
             // Equal values skip the setter, so writing the current value does not trigger property
             // change logic.
-            if (_comparer.Equals(oldValue, newValue))
+            if (Comparer.Equals(oldValue, newValue))
             {
                 return oldValue;
             }

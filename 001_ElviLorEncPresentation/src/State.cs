@@ -143,6 +143,11 @@ public class State<T> : INotifyPropertyChanged, INotifyPropertyChanging, IObserv
     }
 
     /// <summary>
+    /// 비교 엔진 — WithComparer 로 바뀐 것을 파생 상태도 씁니다.
+    /// </summary>
+    private protected IEqualityComparer<T> Comparer => _comparer;
+
+    /// <summary>
     /// 읽기 전용 여부.
     /// </summary>
     public virtual bool IsReadOnly => false;
@@ -724,6 +729,17 @@ public class State<T> : INotifyPropertyChanged, INotifyPropertyChanging, IObserv
         PropertyChanging?.Invoke(this, ValueChangingArgs);
         PropertyChanged?.Invoke(this, ValueChangedArgs);
 
+        // Commands are re-evaluated with or without an owner.
+        if (_commands is not null)
+        {
+            foreach (var getter in _commands)
+            {
+                // Getters are called each time, so a command created after registration is still
+                // found; null results are skipped.
+                getter()?.NotifyCanExecuteChanged();
+            }
+        }
+
         if (_owner is null)
         {
             return;
@@ -748,16 +764,6 @@ public class State<T> : INotifyPropertyChanged, INotifyPropertyChanging, IObserv
             foreach (var propertyName in _alsoNotify)
             {
                 _owner.RaiseStatePropertyChanged(propertyName);
-            }
-        }
-
-        if (_commands is not null)
-        {
-            foreach (var getter in _commands)
-            {
-                // Getters are called each time, so a command created after registration is still
-                // found; null results are skipped.
-                getter()?.NotifyCanExecuteChanged();
             }
         }
     }

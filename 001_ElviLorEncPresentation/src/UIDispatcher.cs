@@ -50,13 +50,12 @@ public static class UIDispatcher
     }
 
     /// <inheritdoc cref="IDispatcherService.InvokeAsync(Action, DispatcherPriority?, CancellationToken?)"/>
-    public static async void InvokeOnUIAsync(Action action
+    public static async Task InvokeOnUIAsync(Action action
         , DispatcherPriority? priority = null
         , CancellationToken? cancellationToken = null)
     {
         var dispatcher = GetDispatcher();
-        // The caller gets no task to await. The method returns to it at the first await, before
-        // the action has surely run.
+        // The returned task completes once the action has run, and carries its failure.
         await dispatcher.InvokeAsync(action
             , priority
             , cancellationToken);

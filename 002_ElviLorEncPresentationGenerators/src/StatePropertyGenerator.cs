@@ -172,7 +172,9 @@ public sealed class StatePropertyGenerator : IIncrementalGenerator
                 continue;
 
             string source = Render(first, group.Select(static field => field!).ToArray());
-            context.AddSource($"{first.TypeKey}.StateProperties.g.cs", SourceText.From(source, Encoding.UTF8));
+            // A generic owner's key holds '<' and '>', which a hint name may not.
+            string hintName = first.TypeKey.Replace('<', '[').Replace('>', ']');
+            context.AddSource($"{hintName}.StateProperties.g.cs", SourceText.From(source, Encoding.UTF8));
         }
     }
 

@@ -85,4 +85,29 @@ public class StatePropertyGeneratorTests
         Assert.Equal("ENCST003", Assert.Single(diagnostics).Id);
         Assert.Empty(generated);
     }
+
+    [Fact]
+    public void GenericOwnerGetsCompilingMembersWithItsTypeParameters()
+    {
+        var (output, diagnostics, generated) = GeneratorHarness.Run("""
+            using ElviLor.Enc.Presentation;
+            namespace Demo;
+            public partial class Outer<TKey>
+            {
+                public partial class Box<TItem, TOther> : System.ComponentModel.INotifyPropertyChanged
+                {
+                    public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
+                    [StateProperty] private TItem? _item;
+                    [StateProperty] private System.Collections.Generic.Dictionary<TKey, TOther>? _map;
+                }
+            }
+            """);
+
+        Assert.Empty(diagnostics);
+        Assert.Empty(GeneratorHarness.Errors(output));
+        Assert.Contains("partial class Box<TItem, TOther>", generated);
+        var box = output.GetTypeByMetadataName("Demo.Outer`1+Box`2")!;
+        Assert.Equal("ElviLor.Enc.Presentation.State<TItem?>", ((IPropertySymbol)box.GetMembers("Item").Single()).Type.ToDisplayString());
+        Assert.Single(box.GetMembers("SetMap"));
+    }
 }
