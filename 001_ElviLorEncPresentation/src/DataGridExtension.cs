@@ -854,6 +854,7 @@ public static class DataGridExtension
         }
 
         var sortDescriptions = new List<SortDescription>();
+        var displayIndexes = new List<(DataGridColumn Column, int DisplayIndex)>();
         for (var i = 0; i < grid.Columns.Count; i++)
         {
             var column = grid.Columns[i];
@@ -869,7 +870,7 @@ public static class DataGridExtension
             // column set does not throw.
             if (state.DisplayIndex >= 0 && state.DisplayIndex < grid.Columns.Count)
             {
-                column.DisplayIndex = state.DisplayIndex;
+                displayIndexes.Add((column, state.DisplayIndex));
             }
 
             if (!double.IsNaN(state.Width) && state.Width >= 0
@@ -885,6 +886,13 @@ public static class DataGridExtension
                 column.SortDirection = direction;
                 sortDescriptions.Add(new SortDescription(column.SortMemberPath!, direction));
             }
+        }
+
+        // Each assignment shifts the other columns, so the saved indexes are applied lowest first:
+        // then every later one leaves the earlier ones in place.
+        foreach (var (column, displayIndex) in displayIndexes.OrderBy(p => p.DisplayIndex))
+        {
+            column.DisplayIndex = displayIndex;
         }
 
         // Existing sort descriptions are replaced only when at least one saved sort applies;
@@ -1107,8 +1115,13 @@ public static class DataGridExtension
     {
         if (column.ClipboardContentBinding is not Binding sourceBinding)
         {
-            // Without a Binding, the column's own paste handling decides the value, and the cell
-            // is counted as changed whatever that handling does.
+            // Without a clipboard binding (a template column) nothing is written, so nothing
+            // changed. Another binding kind is left to the column's own paste handling.
+            if (column.ClipboardContentBinding is null)
+            {
+                return false;
+            }
+
             column.OnPastingCellClipboardContent(item, text);
             return true;
         }

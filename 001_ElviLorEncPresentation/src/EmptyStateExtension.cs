@@ -76,10 +76,11 @@ public static class EmptyStateExtension
                 (_, _) => Update(itemsControl);
         }
 
-        Update(itemsControl);
+        // A new text or template replaces an overlay that is already shown.
+        Update(itemsControl, rebuild: true);
     }
 
-    private static void Update(ItemsControl itemsControl)
+    private static void Update(ItemsControl itemsControl, bool rebuild = false)
     {
         var shouldShow = itemsControl.Items.Count == 0 &&
                          (GetEmptyTemplate(itemsControl) is not null ||
@@ -87,8 +88,8 @@ public static class EmptyStateExtension
 
         var adorner = (TemplateOverlayAdorner)itemsControl.GetValue(AdornerProperty);
         // Nothing to do when the overlay's presence already matches the desired state, which keeps
-        // repeated updates cheap.
-        if (shouldShow == (adorner is not null))
+        // repeated updates cheap, unless the shown overlay must be rebuilt.
+        if (shouldShow == (adorner is not null) && !(rebuild && adorner is not null))
         {
             return;
         }
@@ -106,7 +107,8 @@ public static class EmptyStateExtension
             layer.Remove(adorner);
             itemsControl.ClearValue(AdornerProperty);
         }
-        else
+
+        if (shouldShow)
         {
             // A custom template wins; the text is still passed as content and becomes null-safe as
             // an empty string.

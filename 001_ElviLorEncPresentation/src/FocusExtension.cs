@@ -82,9 +82,18 @@ namespace ElviLor.Enc.Presentation
 
             element.SetValue(IsTrackingProperty, true);
             // SetCurrentValue keeps an existing binding on IsFocused instead of replacing it with
-            // a local value.
-            element.GotFocus += (s, _) => ((UIElement)s).SetCurrentValue(IsFocusedProperty, true);
-            element.LostFocus += (s, _) => ((UIElement)s).SetCurrentValue(IsFocusedProperty, false);
+            // a local value. GotFocus and LostFocus bubble from children, so only the element's
+            // own focus counts.
+            element.GotFocus += (s, args) =>
+            {
+                if (args.OriginalSource == s)
+                    ((UIElement)s).SetCurrentValue(IsFocusedProperty, true);
+            };
+            element.LostFocus += (s, args) =>
+            {
+                if (args.OriginalSource == s)
+                    ((UIElement)s).SetCurrentValue(IsFocusedProperty, false);
+            };
         }
     }
 }

@@ -122,6 +122,13 @@ public static class ScrollExtension
         // user's scrolling back to it.
         viewer.ScrollChanged += (_, args) =>
         {
+            // ScrollChanged bubbles from nested viewers (a TextBox or ComboBox in an item); only
+            // this viewer's own scrolling is reported.
+            if (!ReferenceEquals(args.OriginalSource, viewer))
+            {
+                return;
+            }
+
             d.SetCurrentValue(BindableVerticalOffsetProperty, args.VerticalOffset);
             d.SetCurrentValue(BindableHorizontalOffsetProperty, args.HorizontalOffset);
         };

@@ -48,7 +48,9 @@ public static class SelectorExtension
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (_syncing)
+            // SelectionChanged bubbles from nested selectors (a ComboBox in a row or item); only
+            // the selector's own changes reach the list.
+            if (_syncing || !ReferenceEquals(e.OriginalSource, _selector))
             {
                 return;
             }
