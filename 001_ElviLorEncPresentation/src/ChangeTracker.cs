@@ -95,15 +95,15 @@ public sealed class ChangeTracker : INotifyPropertyChanged, IDisposable
         var wasDirty = IsDirty;
         var current = property.GetValue(_target);
         // Setting a property back to its snapshot value clears its dirty mark.
-        if (object.Equals(current, _snapshot[name]))
-            _changed.Remove(name);
-        else
-            _changed.Add(name);
+        var setChanged = object.Equals(current, _snapshot[name])
+            ? _changed.Remove(name)
+            : _changed.Add(name);
 
-        // Only a change of IsDirty is announced here, so ChangedProperties listeners are not told
-        // about changes that keep the tracker dirty.
+        // ChangedProperties is announced whenever the set changes, IsDirty only when it flips.
         if (wasDirty != IsDirty)
-            NotifyDirty();
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsDirty)));
+        if (setChanged)
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ChangedProperties)));
     }
 
     private void TakeSnapshot()
