@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace ElviLor.Enc.Presentation.Example;
+
+public partial class MainWindow : Window
+{
+    public MainWindow()
+    {
+        InitializeComponent();
+    }
+}
