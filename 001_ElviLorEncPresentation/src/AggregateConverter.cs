@@ -62,8 +62,8 @@ public class AggregateConverter : MultiConverterBase<AggregateConverter>
     }
 
     /// <summary>
-    /// Shared with MultiMathConverter. Strings are parsed with invariant culture, so "1.5" parses
-    /// but "1,5" does not.
+    /// Shared with MathConverter and MultiMathConverter. Strings are parsed with invariant culture,
+    /// so "1.5" parses but "1,5" does not.
     /// </summary>
     internal static bool TryToDouble(object? value, out double number)
     {
