@@ -56,11 +56,12 @@ public static class CommandBindingsExtension
 {
     /// <summary>
     /// GetBindings creates the collection lazily, so XAML can add items to it without declaring it,
-    /// and that also triggers OnBindingsChanged.
+    /// and that also triggers OnBindingsChanged. It is registered under another name than its
+    /// accessors, so the XAML reader goes through GetBindings instead of reading the null value.
     /// </summary>
     public static readonly DependencyProperty BindingsProperty =
         DependencyProperty.RegisterAttached(
-            "Bindings",
+            "ShadowBindings",
             typeof(RoutedCommandBindingCollection),
             typeof(CommandBindingsExtension),
             new PropertyMetadata(null, OnBindingsChanged));

@@ -65,8 +65,12 @@ namespace ElviLor.Enc.Presentation
             DependencyProperty.RegisterAttached("Registered", typeof(List<KeyBinding>),
                 typeof(KeyBindingsExtension));
 
+        /// <summary>
+        /// Registered under another name than its accessors, so the XAML reader goes through
+        /// GetBindings instead of reading the still-null value directly.
+        /// </summary>
         public static readonly DependencyProperty BindingsProperty =
-            DependencyProperty.RegisterAttached("Bindings", typeof(KeyBindingDefinitionCollection),
+            DependencyProperty.RegisterAttached("ShadowBindings", typeof(KeyBindingDefinitionCollection),
                 typeof(KeyBindingsExtension), new PropertyMetadata(null, OnBindingsChanged));
 
         public static KeyBindingDefinitionCollection GetBindings(DependencyObject target)

@@ -105,13 +105,16 @@ public sealed class ValueCondition
             try
             {
                 // The bound is converted to the value's type first so IComparable.CompareTo does
-                // not throw on mixed types, such as a string bound against a DateTime value.
+                // not throw on mixed types, such as a string bound against a DateTime value; a
+                // bound against an enum value is read as a name, ignoring case.
                 object otherConverted = other.GetType() == value.GetType()
                                             ? other
-                                            : Convert.ChangeType(other, value.GetType(), CultureInfo.InvariantCulture);
+                                            : value is Enum
+                                                ? Enum.Parse(value.GetType(), Convert.ToString(other, CultureInfo.InvariantCulture) ?? string.Empty, ignoreCase: true)
+                                                : Convert.ChangeType(other, value.GetType(), CultureInfo.InvariantCulture);
                 return comparable.CompareTo(otherConverted);
             }
-            catch (Exception ex) when (ex is InvalidCastException or FormatException or OverflowException)
+            catch (Exception ex) when (ex is InvalidCastException or FormatException or OverflowException or ArgumentException)
             {
                 // 호환 불가 → 문자열 비교로 폴백한다.
             }
@@ -225,7 +228,7 @@ public sealed class ValueCondition
                 result = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                 return true;
             // Enums compare by their underlying number, so Min and Max follow the declared numeric
-            // order.
+            // order; a bound given by name is parsed to the enum in Compare.
             case Enum e:
                 result = Convert.ToDouble(e, CultureInfo.InvariantCulture);
                 return true;
