@@ -106,11 +106,11 @@ public sealed class ValueCondition
             {
                 // The bound is converted to the value's type first so IComparable.CompareTo does
                 // not throw on mixed types, such as a string bound against a DateTime value; a
-                // bound against an enum value is read as a name, ignoring case.
+                // bound against an enum value is read as a name, ignoring case, through ConvertTo.
                 object otherConverted = other.GetType() == value.GetType()
                                             ? other
                                             : value is Enum
-                                                ? Enum.Parse(value.GetType(), Convert.ToString(other, CultureInfo.InvariantCulture) ?? string.Empty, ignoreCase: true)
+                                                ? ConvertTo(other, value.GetType())!
                                                 : Convert.ChangeType(other, value.GetType(), CultureInfo.InvariantCulture);
                 return comparable.CompareTo(otherConverted);
             }
