@@ -40,25 +40,34 @@ public class AggregateConverter : MultiConverterBase<AggregateConverter>
             maximum = Math.Max(maximum, number);
         }
 
-        // 개수는 숫자로 변환할 수 있는 원소 수를 헤아린다. 숫자가 하나도 없어도 0이다.
-        if (this.Mode == AggregateMode.Count)
-            return MathExpression.ConvertNumber(numericCount, targetType);
-        if (this.Mode == AggregateMode.Sum)
-            return MathExpression.ConvertNumber(sum, targetType);
-        // Average, Min and Max have no meaning on zero numbers, so the target keeps its current
-        // value.
-        if (numericCount == 0)
-            return Binding.DoNothing;
-
-        // Any mode other than Average and Min, including unknown values, falls through to Max.
-        var result = this.Mode switch
+        try
         {
-            AggregateMode.Average => sum / numericCount,
-            AggregateMode.Min => minimum,
-            _ => maximum
-        };
+            // 개수는 숫자로 변환할 수 있는 원소 수를 헤아린다. 숫자가 하나도 없어도 0이다.
+            if (this.Mode == AggregateMode.Count)
+                return MathExpression.ConvertNumber(numericCount, targetType);
+            if (this.Mode == AggregateMode.Sum)
+                return MathExpression.ConvertNumber(sum, targetType);
+            // Average, Min and Max have no meaning on zero numbers, so the target keeps its current
+            // value.
+            if (numericCount == 0)
+                return Binding.DoNothing;
 
-        return MathExpression.ConvertNumber(result, targetType);
+            // Any mode other than Average and Min, including unknown values, falls through to Max.
+            var result = this.Mode switch
+            {
+                AggregateMode.Average => sum / numericCount,
+                AggregateMode.Min => minimum,
+                _ => maximum
+            };
+
+            return MathExpression.ConvertNumber(result, targetType);
+        }
+        catch (Exception ex) when (ex is InvalidCastException or OverflowException)
+        {
+            // A result the target type cannot hold, such as NaN for an int, leaves the target
+            // unchanged.
+            return Binding.DoNothing;
+        }
     }
 
     /// <summary>

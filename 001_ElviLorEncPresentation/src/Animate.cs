@@ -134,9 +134,11 @@ public static class Animate
         }
 
         // Before load, no animation is started; the final state is set directly so the first frame
-        // already shows the right visibility and opacity.
+        // already shows the right visibility and opacity. A fade held from before an unload is
+        // removed first, or it would keep overriding the local opacity.
         if (!element.IsLoaded)
         {
+            element.BeginAnimation(UIElement.OpacityProperty, null);
             element.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
             element.Opacity = visible ? 1 : 0;
             return;

@@ -19,6 +19,11 @@ public sealed class Computed<T> : State<T>
     /// </summary>
     private volatile bool _dirty = true;
     private int _refreshScheduled;
+    /// <summary>
+    /// Counts dependency changes, so a change that arrives while the expression runs keeps the
+    /// state dirty.
+    /// </summary>
+    private int _changeCount;
     private int _computeCount;
     private bool _disposed;
 
@@ -112,6 +117,7 @@ public sealed class Computed<T> : State<T>
     {
         // Marked dirty before any scheduling so a read on another path recomputes even if the
         // queued work has not run yet.
+        Interlocked.Increment(ref _changeCount);
         _dirty = true;
         // 배치 내부에서는 큐에만 등록하고, 배치 끝에서 다시 계산합니다.
         if (StateBatch.TryEnqueue(this))
@@ -148,6 +154,7 @@ public sealed class Computed<T> : State<T>
             {
                 return;
             }
+            int seenChanges = Volatile.Read(ref _changeCount);
             T value;
             if (_explicitDependencies is not null)
             {
@@ -161,8 +168,9 @@ public sealed class Computed<T> : State<T>
                 SyncSubscriptions(dependencies);
             }
             // Cleared only after the expression and subscription sync succeed; if compute throws,
-            // the state stays dirty and the next read retries.
-            _dirty = false;
+            // the state stays dirty and the next read retries. A change counted meanwhile keeps it
+            // dirty, so the refresh queued for that change still recomputes.
+            _dirty = seenChanges != Volatile.Read(ref _changeCount);
             _computeCount++;
             UpdateCore(_ => value);
         }

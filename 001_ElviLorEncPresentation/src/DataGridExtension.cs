@@ -1000,9 +1000,11 @@ public static class DataGridExtension
     /// <param name="e">이벤트 데이터입니다.</param>
     private static void OnPasteKeyDown(object sender, KeyEventArgs e)
     {
+        // A text box editing a cell keeps its own paste at the caret.
         if (sender is not DataGrid grid
             || e.Key != Key.V
-            || (Keyboard.Modifiers & ModifierKeys.Control) == 0)
+            || (Keyboard.Modifiers & ModifierKeys.Control) == 0
+            || e.OriginalSource is System.Windows.Controls.Primitives.TextBoxBase)
         {
             return;
         }

@@ -15,7 +15,7 @@ namespace ElviLor.Enc.Presentation
         public static readonly DependencyProperty IsFocusedProperty =
             DependencyProperty.RegisterAttached("IsFocused", typeof(bool), typeof(FocusExtension),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                    OnIsFocusedChanged));
+                    OnIsFocusedChanged, CoerceIsFocused));
 
         public static readonly DependencyProperty FocusOnLoadProperty =
             DependencyProperty.RegisterAttached("FocusOnLoad", typeof(bool), typeof(FocusExtension),
@@ -40,8 +40,6 @@ namespace ElviLor.Enc.Presentation
             if (d is not UIElement element)
                 return;
 
-            // Tracking starts on the first change of either value, so setting false first still
-            // wires the focus handlers.
             EnsureTracking(element);
 
             // Setting false does not move focus away; only true acts, and only when the element
@@ -51,6 +49,17 @@ namespace ElviLor.Enc.Presentation
                 element.Focus();
                 Keyboard.Focus(element);
             }
+        }
+
+        /// <summary>
+        /// Runs whenever a value is set or bound, even one equal to the default false that raises no
+        /// change, so the focus handlers are wired for a flag that starts false.
+        /// </summary>
+        private static object CoerceIsFocused(DependencyObject d, object value)
+        {
+            if (d is UIElement element)
+                EnsureTracking(element);
+            return value;
         }
 
         private static void OnFocusOnLoadChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -94,9 +94,11 @@ public class ItemsReorderBehavior : BehaviorBase<ItemsControl>
     private void OnDrop(object sender, DragEventArgs e)
     {
         RemoveInsertionAdorner();
-        // Reordering needs an IList ItemsSource; a bound read-only enumerable, or Items with no
-        // ItemsSource, leaves the drop unhandled.
-        if (!e.Data.GetDataPresent(DragFormat) || AssociatedObject.ItemsSource is not System.Collections.IList list) return;
+        // Reordering needs an IList ItemsSource that can remove and insert; a bound read-only
+        // enumerable, an array or read-only wrapper, or Items with no ItemsSource, leaves the drop
+        // unhandled.
+        if (!e.Data.GetDataPresent(DragFormat) ||
+            AssociatedObject.ItemsSource is not System.Collections.IList { IsReadOnly: false, IsFixedSize: false } list) return;
 
         object dragged = e.Data.GetData(DragFormat);
         int oldIndex = dragged is null ? -1 : list.IndexOf(dragged);

@@ -31,8 +31,10 @@ public class MathConverter : MarkupConverterExtension<MathConverter>
             var result = MathExpression.Evaluate(expression, _ => number);
             return MathExpression.ConvertNumber(result, targetType);
         }
-        catch (FormatException)
+        catch (Exception ex) when (ex is FormatException or InvalidCastException or OverflowException)
         {
+            // An unreadable expression, or a result the target type cannot hold, leaves the target
+            // unchanged.
             return Binding.DoNothing;
         }
     }

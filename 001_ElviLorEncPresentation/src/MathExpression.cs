@@ -32,15 +32,18 @@ internal static class MathExpression
 
     /// <summary>
     ///     결과를 대상 숫자 형식으로 변환합니다. 정수 대상에는 반올림 값을, double·object 대상에는 값을 그대로,
-    ///     나머지 대상에는 InvariantCulture 로 변환한 값을 반환합니다.
+    ///     나머지 대상에는 InvariantCulture 로 변환한 값을 반환합니다. nullable 대상은 그 기반 형식으로 변환합니다.
     /// </summary>
     public static object ConvertNumber(double result, Type targetType)
     {
-        // Math.Round uses banker's rounding by default: 2.5 becomes 2 and 3.5 becomes 4.
+        targetType = Nullable.GetUnderlyingType(targetType) ?? targetType;
+        // ToInt32 rounds to even like Math.Round: 2.5 becomes 2 and 3.5 becomes 4. NaN, infinities
+        // and numbers beyond int's range throw OverflowException instead of becoming some int.
         if (targetType == typeof(int))
-            return (int)Math.Round(result);
+            return System.Convert.ToInt32(result);
 
-        // Other target types use ChangeType, which throws for types it cannot convert to.
+        // Other target types use ChangeType, which throws InvalidCastException for types it cannot
+        // convert to, and OverflowException for a number they cannot hold.
         return targetType == typeof(double) || targetType == typeof(object)
             ? result
             : System.Convert.ChangeType(result, targetType, CultureInfo.InvariantCulture);

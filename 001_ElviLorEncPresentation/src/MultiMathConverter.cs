@@ -30,8 +30,10 @@ public class MultiMathConverter : MultiConverterBase<MultiMathConverter>
                 return value;
             }), targetType);
         }
-        catch (FormatException)
+        catch (Exception ex) when (ex is FormatException or InvalidCastException or OverflowException)
         {
+            // An unreadable expression, or a result the target type cannot hold, leaves the target
+            // unchanged.
             return Binding.DoNothing;
         }
     }

@@ -88,8 +88,22 @@ namespace ElviLor.Enc.Presentation
 					}
 					else
 					{
-						keyIndex[key] = target.Count;
+						var count = target.Count;
 						target.Add(item);
+						if (target.Count == count + 1)
+						{
+							keyIndex[key] = count;
+						}
+						else
+						{
+							// A target that trims its oldest items itself has shifted every stored
+							// index, so the keys are read again from what it holds.
+							keyIndex.Clear();
+							for (var i = 0; i < target.Count; i++)
+							{
+								keyIndex[selector(target[i])] = i;
+							}
+						}
 					}
 				}
 

@@ -117,9 +117,13 @@ public class StoryboardTriggerBehavior : Behavior<FrameworkElement>
     private static void OnStoryboardChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         StoryboardTriggerBehavior behavior = (StoryboardTriggerBehavior)d;
-        // The previous storyboard no longer runs CompletedCommand.
+        // The previous storyboard no longer runs CompletedCommand, nor keeps animating the element.
         if (behavior._controllable != null)
+        {
             behavior._controllable.Completed -= behavior.OnStoryboardCompleted;
+            if (behavior.AssociatedObject != null)
+                behavior._controllable.Stop(behavior.AssociatedObject);
+        }
         // A frozen storyboard cannot be begun as controllable or subscribed to, so a private clone
         // is used.
         behavior._controllable = e.NewValue is Storyboard sb

@@ -191,12 +191,14 @@ public static class TextBoxExtension
         if (e.OldValue is string && e.NewValue is null)
         {
             textBox.PreviewTextInput -= OnPatternTextInput;
+            textBox.PreviewKeyDown -= OnPatternKeyDown;
             DataObject.RemovePastingHandler(textBox, OnPatternPaste);
         }
 
         if (e.OldValue is null && e.NewValue is string)
         {
             textBox.PreviewTextInput += OnPatternTextInput;
+            textBox.PreviewKeyDown += OnPatternKeyDown;
             DataObject.AddPastingHandler(textBox, OnPatternPaste);
         }
     }
@@ -206,6 +208,15 @@ public static class TextBoxExtension
         var textBox = (TextBox)sender;
         // Marking the input handled drops the keystroke when the resulting text would not match.
         e.Handled = !IsResultValid(textBox, e.Text);
+    }
+
+    private static void OnPatternKeyDown(object sender, KeyEventArgs e)
+    {
+        // Space raises no PreviewTextInput, so it is checked here.
+        if (e.Key == Key.Space)
+        {
+            e.Handled = !IsResultValid((TextBox)sender, " ");
+        }
     }
 
     private static void OnPatternPaste(object sender, DataObjectPastingEventArgs e)

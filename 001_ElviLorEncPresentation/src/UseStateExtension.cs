@@ -174,10 +174,11 @@ public class UseStateExtension : MarkupExtension
 
             _state = entry.State;
             // Relays changes from the shared state, so other views using the same key update this
-            // target.
-            _state.PropertyChanged += (_, _) => PropertyChanged?.Invoke(
+            // target. The subscription is weak, so a scope's state that outlives a discarded view
+            // does not keep this proxy and its element alive.
+            PropertyChangedEventManager.AddHandler(_state, (_, _) => PropertyChanged?.Invoke(
                 this,
-                ValueArgs);
+                ValueArgs), string.Empty);
 
             // Notifies only when the visible value actually changed from what the binding last
             // read.

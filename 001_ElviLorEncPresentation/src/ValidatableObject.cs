@@ -66,8 +66,11 @@ public abstract class ValidatableObject : ObservableObject, INotifyDataErrorInfo
       return;
 
     // Not awaited. Results arrive through ErrorsChanged, possibly on a pool thread because the
-    // engine uses ConfigureAwait(false).
-    _ = Validation.ValidatePropertyAsync(e.PropertyName, prop.GetValue(this));
+    // engine uses ConfigureAwait(false); a rule that throws is traced.
+    var propertyName = e.PropertyName;
+    _ = Validation.ValidatePropertyAsync(propertyName, prop.GetValue(this)).ContinueWith(
+      task => System.Diagnostics.Trace.TraceError($"[ValidatableObject] 자동 검증 실패({propertyName}): {task.Exception}"),
+      TaskContinuationOptions.OnlyOnFaulted);
   }
   
   /// <summary>검증 규칙이 변경되었을 때 호출하여 규칙 캐시를 초기화합니다.</summary>

@@ -32,6 +32,21 @@ public class ViewRequestBehavior : TriggerBase<DependencyObject>
             new PropertyMetadata(null, OnRequestChanged));
 
     /// <summary>
+    /// Subscribes again when attached after a detach; removing first keeps a single subscription
+    /// when Request was set before attaching.
+    /// </summary>
+    protected override void OnAttached()
+    {
+        base.OnAttached();
+        ViewRequest request = Request;
+        if (request != null)
+        {
+            request.Raised -= OnRaised;
+            request.Raised += OnRaised;
+        }
+    }
+
+    /// <summary>
     /// Unsubscribing here keeps the request from invoking the actions of a detached trigger.
     /// </summary>
     protected override void OnDetaching()

@@ -38,4 +38,11 @@ public class MathExpressionTests
     {
         Assert.Throws<FormatException>(() => Evaluate(expression, 5));
     }
+
+    [Fact]
+    public void ConvertNumberTakesNullableTargetsAndRefusesANumberAnIntCannotHold()
+    {
+        Assert.Equal(3, MathExpression.ConvertNumber(2.6, typeof(int?)));
+        Assert.Throws<OverflowException>(() => MathExpression.ConvertNumber(double.NaN, typeof(int)));
+    }
 }

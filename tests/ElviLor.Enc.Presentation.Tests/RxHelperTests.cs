@@ -103,25 +103,33 @@ public class RxHelperTests
         var trimmed = new List<(string, int)>();
         var conflated = new List<(string, int)>();
         var limited = new LimitedObservableCollection<(string, int)>(2);
+        var limitedConflated = new LimitedObservableCollection<(string, int)>(2);
         var options = Options<(string Key, int Value)>();
         options.MaxItems = 1;
 
         using (source.BindToCollection(trimmed, options))
         using (source.BindToCollection(limited, options))
-        using (source.BindToCollection(conflated, new CollectionBindOptions<(string Key, int Value)>
-               {
-                   Scheduler = ImmediateScheduler.Instance, BufferInterval = options.BufferInterval, ConflateKeySelector = item => item.Key
-               }))
+        using (source.BindToCollection(conflated, Conflating()))
+        using (source.BindToCollection(limitedConflated, Conflating()))
         {
             source.OnNext(("a", 1));
             source.OnNext(("b", 2));
             source.OnNext(("a", 3));
-            await WaitUntil(() => conflated.Count == 2 && limited.Count == 2 && trimmed.Count == 1);
+            source.OnNext(("c", 4));
+            source.OnNext(("b", 5));
+            await WaitUntil(() => new ICollection<(string, int)>[] { trimmed, conflated, limited, limitedConflated }.All(list => list.Contains(("b", 5))));
         }
 
-        Assert.Equal([("a", 3)], trimmed);
-        Assert.Equal([("b", 2), ("a", 3)], limited);
-        Assert.Equal([("a", 3), ("b", 2)], conflated);
+        Assert.Equal([("b", 5)], trimmed);
+        Assert.Equal([("c", 4), ("b", 5)], limited);
+        Assert.Equal([("a", 3), ("b", 5), ("c", 4)], conflated);
+        // The capacity dropped the oldest item, and a key after it still replaces its own item.
+        Assert.Equal([("b", 5), ("c", 4)], limitedConflated);
+
+        CollectionBindOptions<(string Key, int Value)> Conflating() => new()
+        {
+            Scheduler = ImmediateScheduler.Instance, BufferInterval = options.BufferInterval, ConflateKeySelector = item => item.Key
+        };
     }
 
     private static CollectionBindOptions<T> Options<T>()

@@ -42,7 +42,11 @@ namespace ElviLor.Enc.Presentation.Converters {
                 case TypeCode.UInt16:
                 case TypeCode.UInt32:
                 case TypeCode.UInt64:
-                    var decimalValue = value.To(default(decimal));
+                    if (value.ToNullable<decimal>() is not { } decimalValue) {
+                        // NaN, infinities and numbers beyond decimal's range pass through
+                        // unclamped instead of becoming 0.
+                        return value;
+                    }
                     var clampedValue = Clamp(decimalValue);
                     // The result takes the source value's type, not targetType. For example, int
                     // 150 with Maximum 100 returns int 100. Limits outside the source type's range
@@ -66,8 +70,8 @@ namespace ElviLor.Enc.Presentation.Converters {
                     return Binding.DoNothing;
                 }
 
-                // A decimal is returned regardless of targetType.
-                return Clamp(parsed);
+                // The clamped number takes the source's type, so an int source receives an int.
+                return System.Convert.ChangeType(Clamp(parsed), Nullable.GetUnderlyingType(targetType) ?? targetType, culture);
             }
             return Convert(value, targetType, parameter, culture);
         }
