@@ -37,10 +37,9 @@ namespace ElviLor.Enc.Presentation
 
         private static void OnIsFocusedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            // Tracking is wired by CoerceIsFocused, which runs before every change.
             if (d is not UIElement element)
                 return;
-
-            EnsureTracking(element);
 
             // Setting false does not move focus away; only true acts, and only when the element
             // lacks keyboard focus.
