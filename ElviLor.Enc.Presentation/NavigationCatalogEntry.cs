@@ -3,7 +3,7 @@ using System;
 namespace ElviLor.Enc.Presentation;
 
 /// <summary>
-/// 등록된 네비게이션 경로의 읽기 전용 열람 항목(#188) — 매핑 메타데이터 스냅샷.
+/// 등록된 네비게이션 경로의 읽기 전용 열람 항목 — 매핑 메타데이터 스냅샷.
 /// </summary>
 public sealed class NavigationCatalogEntry
 {

@@ -8,7 +8,7 @@ namespace ElviLor.Enc.Presentation;
 
 /// <summary>
 /// 값이 조건을 만족할 때 Visible을 돌려주고, 아니면 Else(기본 Collapsed)를
-/// 돌려준다 — 예전 Visibility 변환기를 대신한다(#68).
+/// 돌려준다 — 예전 Visibility 변환기를 대신한다.
 /// </summary>
 /// <remarks>
 /// <code>

@@ -7,7 +7,7 @@ using System.Windows.Markup;
 namespace ElviLor.Enc.Presentation;
 
 /// <summary>
-/// 바인딩 값에 대한 조건 — bool로 돌아가는 IValueConverter 없이 분기한다(#68).
+/// 바인딩 값에 대한 조건 — bool로 돌아가는 IValueConverter 없이 분기한다.
 /// </summary>
 /// <remarks>
 /// <code>
