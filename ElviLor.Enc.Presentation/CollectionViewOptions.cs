@@ -86,7 +86,7 @@ public static class CollectionViewOptions
                 }
             }
 
-            view.Filter = config.Filter is null ? null : new Predicate<object>(config.Filter.Invoke);
+            view.Filter = config.Filter;
         }
 
         // Live shaping is set outside the deferral. Live sorting follows only the properties named

@@ -880,7 +880,7 @@ public static class DataGridExtension
             }
 
             if (state.SortDirection is { } raw
-                && (string.IsNullOrEmpty(column.SortMemberPath) == false))
+                && !string.IsNullOrEmpty(column.SortMemberPath))
             {
                 var direction = (ListSortDirection)raw;
                 column.SortDirection = direction;

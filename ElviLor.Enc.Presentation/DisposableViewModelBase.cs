@@ -52,7 +52,7 @@ namespace ElviLor.Enc.Presentation {
         /// </summary>
         protected bool IsDisposed => _disposed;
 
-        #region constructor desstructor
+        #region constructor destructor
 
         protected DisposableViewModelBase() {
         }
@@ -60,8 +60,6 @@ namespace ElviLor.Enc.Presentation {
         # endregion
 
         # region IState
-
-        #region region IState
 
         /// <summary>
         /// Returning null means state updates run on the calling thread instead of being
@@ -111,8 +109,6 @@ namespace ElviLor.Enc.Presentation {
                     .Default
                     .Unregister<TMessage>(token));
         }
-
-        #endregion
 
         #endregion
 

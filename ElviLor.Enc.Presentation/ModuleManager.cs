@@ -127,7 +127,7 @@ public sealed class ModuleManager(
                 && !string.IsNullOrEmpty(route.ZoneName)
                 && string.Equals(route.ModuleName, moduleName, StringComparison.OrdinalIgnoreCase))
             {
-                zoneNavigator.Navigate(route.ZoneName, route.RouteKey, (NavigationParameters?)null, (Type?)null, true);
+                zoneNavigator.Navigate(route.ZoneName, route.RouteKey, null, null, true);
             }
         }
     }

@@ -41,7 +41,7 @@ public class ObservableValue<T> : INotifyPropertyChanged
         _value = initialValue;
         _throttle = throttle ?? TimeSpan.Zero;
         _dispatcher = dispatcher
-                      ?? (Application.Current as DispatcherObject)?.Dispatcher
+                      ?? Application.Current?.Dispatcher
                       ?? Dispatcher.CurrentDispatcher;
     }
 
